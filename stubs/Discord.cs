@@ -19,11 +19,7 @@ namespace Discord
 
 	public struct ActivityAssets { public string LargeImage; }
 
-	public struct Activity
-	{
-		public string State, Details;
-		public ActivityAssets Assets;
-	}
+	public struct Activity { public string State, Details; public ActivityAssets Assets; }
 
 	public class Discord
 	{
@@ -46,8 +42,9 @@ namespace Discord
 			if (!File.Exists(Pipe)) throw new ResultException(Result.NotRunning);
 			foreach (var (activity, callback) in activityManager.queue)
 			{
-				File.WriteAllText(Pipe, activity.Details + "\n" + activity.State + "\n" + activity.Assets.LargeImage);
-				logHook?.Invoke(LogLevel.Info, "Discord shows: " + activity.Details + " / " + activity.State + " / " + activity.Assets.LargeImage);
+				string shown = activity.Details + "\n" + activity.State + "\n" + activity.Assets.LargeImage;
+				File.WriteAllText(Pipe, shown);
+				logHook?.Invoke(LogLevel.Info, "Activity: " + shown.Replace("\n", " / "));
 				callback(Result.Ok);
 			}
 			activityManager.queue.Clear();

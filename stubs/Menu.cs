@@ -23,25 +23,12 @@ namespace Menu
 	public class MenuObject
 	{
 		public Menu menu;
-		public MenuObject owner;
 		public List<MenuObject> subObjects = new();
-
-		public MenuObject(Menu menu, MenuObject owner)
-		{
-			this.menu = menu;
-			this.owner = owner;
-		}
+		public MenuObject(Menu menu, MenuObject owner) => this.menu = menu;
 	}
 
-	public class Page : MenuObject
-	{
-		public Page(Menu menu, MenuObject owner) : base(menu, owner) { }
-	}
-
-	public class MenuLabel
-	{
-		public string text;
-	}
+	public class Page : MenuObject { public Page(Menu menu, MenuObject owner) : base(menu, owner) { } }
+	public class MenuLabel { public string text; }
 
 	public class SimpleButton : MenuObject
 	{
@@ -60,16 +47,13 @@ namespace Menu
 	public class DialogBoxNotify : MenuObject
 	{
 		public string text;
-
 		public DialogBoxNotify(Menu menu, MenuObject owner, string text, string signalText, Vector2 pos, Vector2 size) : base(menu, owner) => this.text = text;
 	}
 
 	public class MainMenu : Menu
 	{
 		public DialogBoxNotify popupAlert;
-
 		public MainMenu(ProcessManager manager) : base(manager) { }
-
 		public void Update() => On.Menu.MainMenu.Run(this, delegate { });
 	}
 
@@ -77,11 +61,8 @@ namespace Menu
 	{
 		public RainWorldGame game;
 		public float ContinueAndExitButtonsXPos;
-
 		public PauseMenu(ProcessManager manager, RainWorldGame game) : base(manager) => this.game = game;
-
 		public void SpawnExitContinueButtons() => On.Menu.PauseMenu.Run(this, delegate { });
-
 		public override void Singal(MenuObject sender, string message) => On.Menu.PauseMenu.Run(this, sender, message, delegate { });
 	}
 }
@@ -89,41 +70,17 @@ namespace Menu
 namespace Menu.Remix.MixedUI
 {
 	public class UIelement { }
+	public class OpContainer : UIelement { public OpContainer(Vector2 pos) { } }
+	public class OpLabel : UIelement { public readonly string text; public OpLabel(float posX, float posY, string text, bool bigText = false) => this.text = text; }
+	public class OpCheckBox : UIelement { public readonly Configurable<bool> cfgEntry; public OpCheckBox(Configurable<bool> config, float posX, float posY) => cfgEntry = config; }
+	public class OpTextBox : UIelement { public readonly Configurable<string> cfgEntry; public OpTextBox(Configurable<string> config, Vector2 pos, float sizeX) => cfgEntry = config; }
 
 	public class OpTab
 	{
 		public readonly string name;
 		public readonly List<UIelement> items = new();
-
 		public OpTab(OptionInterface owner, string name) => this.name = name;
-
 		public void AddItems(params UIelement[] elements) => items.AddRange(elements);
-	}
-
-	public class OpContainer : UIelement
-	{
-		public OpContainer(Vector2 pos) { }
-	}
-
-	public class OpLabel : UIelement
-	{
-		public readonly string text;
-
-		public OpLabel(float posX, float posY, string text, bool bigText = false) => this.text = text;
-	}
-
-	public class OpCheckBox : UIelement
-	{
-		public readonly Configurable<bool> cfgEntry;
-
-		public OpCheckBox(Configurable<bool> config, float posX, float posY) => cfgEntry = config;
-	}
-
-	public class OpTextBox : UIelement
-	{
-		public readonly Configurable<string> cfgEntry;
-
-		public OpTextBox(Configurable<string> config, Vector2 pos, float sizeX) => cfgEntry = config;
 	}
 }
 
@@ -141,14 +98,10 @@ public class Configurable<T>
 
 public class OptionInterface
 {
-	public class ConfigHolder
-	{
-		public Configurable<T> Bind<T>(string key, T defaultValue) => new(key, defaultValue);
-	}
+	public class ConfigHolder { public Configurable<T> Bind<T>(string key, T defaultValue) => new(key, defaultValue); }
 
 	public readonly ConfigHolder config = new();
 	public OpTab[] Tabs;
-
 	public virtual void Initialize() { }
 }
 
@@ -156,10 +109,5 @@ public class OptionInterface
 public static class MachineConnector
 {
 	public static readonly Dictionary<string, OptionInterface> registeredOIs = new();
-
-	public static bool SetRegisteredOI(string modID, OptionInterface oi)
-	{
-		registeredOIs[modID] = oi;
-		return true;
-	}
+	public static void SetRegisteredOI(string modID, OptionInterface oi) => registeredOIs[modID] = oi;
 }

@@ -3,10 +3,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class ExtEnumType
-{
-	public readonly List<string> entries = new();
-}
+public class ExtEnumType { public readonly List<string> entries = new(); }
 
 // Values registered in order: values.entries[value.index] is the value's name.
 public class ExtEnum<T> where T : ExtEnum<T>
@@ -34,7 +31,7 @@ public class Player
 	public class BodyModeIndex : ExtEnum<BodyModeIndex>
 	{
 		public BodyModeIndex(string value, bool register = false) : base(value, register) { }
-		public static readonly BodyModeIndex Default = new("Default", true), Crawl = new("Crawl", true), Stand = new("Stand", true), ClimbingOnBeam = new("ClimbingOnBeam", true), Swimming = new("Swimming", true);
+		public static readonly BodyModeIndex Stand = new("Stand", true), Swimming = new("Swimming", true);
 	}
 
 	public PlayerState playerState;
@@ -49,17 +46,11 @@ public class Player
 	public void Update(bool eu) => On.Player.Run(this, eu, delegate { });
 }
 
-public class PlayerState
-{
-	public int playerNumber;
-}
+public class PlayerState { public int playerNumber; }
 
 public class SlugcatStats
 {
-	public class Name : ExtEnum<Name>
-	{
-		public Name(string value, bool register = false) : base(value, register) { }
-	}
+	public class Name : ExtEnum<Name> { public Name(string value, bool register = false) : base(value, register) { } }
 
 	public Name name;
 	public int foodToHibernate;
@@ -67,24 +58,11 @@ public class SlugcatStats
 	public static string getSlugcatName(Name i) => i.value;
 }
 
-public class Room
-{
-	public RainWorldGame game;
-	public AbstractRoom abstractRoom;
-	public World world;
-}
+public class Room { public RainWorldGame game; public AbstractRoom abstractRoom; public World world; }
 
-public class AbstractRoom
-{
-	public string subregionName, altSubregionName;
-}
+public class AbstractRoom { public string subregionName, altSubregionName; }
 
-public class World
-{
-	public RainWorldGame game;
-	public Region region;
-	public RainCycle rainCycle;
-}
+public class World { public RainWorldGame game; public Region region; public RainCycle rainCycle; }
 
 public class Region
 {
@@ -95,10 +73,7 @@ public class Region
 	public static string GetRegionFullName(string regionAcro, SlugcatStats.Name slugcatIndex) => fullNames.TryGetValue(regionAcro, out string fullName) ? fullName : regionAcro;
 }
 
-public class RainCycle
-{
-	public float AmountLeft;
-}
+public class RainCycle { public float AmountLeft; }
 
 public class RainWorldGame
 {
@@ -108,73 +83,32 @@ public class RainWorldGame
 	public List<AbstractCreature> Players => session.Players;
 }
 
-public class GameSession
-{
-	public List<AbstractCreature> Players = new();
-}
-
-public class StoryGameSession : GameSession
-{
-	public SaveState saveState;
-}
-
-public class SaveState
-{
-	public int cycleNumber;
-}
-
-public class ArenaGameSession : GameSession
-{
-	public ArenaSitting arenaSitting;
-}
-
+public class GameSession { public List<AbstractCreature> Players = new(); }
+public class StoryGameSession : GameSession { public SaveState saveState; }
+public class SaveState { public int cycleNumber; }
+public class ArenaGameSession : GameSession { public ArenaSitting arenaSitting; }
 public class CompetitiveGameSession : ArenaGameSession { }
-
 public class SandboxGameSession : ArenaGameSession { }
 
 public class ArenaSitting
 {
-	public class ArenaPlayer
-	{
-		public int score, totScore, deaths, wins;
-		public List<CreatureTemplate.Type> roundKills = new(), allKills = new();
-	}
+	public class ArenaPlayer { public int score, totScore, deaths, wins; public List<CreatureTemplate.Type> roundKills = new(), allKills = new(); }
 
 	public List<ArenaPlayer> players = new();
 }
 
-public class AbstractCreature
-{
-	public CreatureTemplate creatureTemplate;
-	public bool controlled;
-	public AbstractRoom Room;
-	public AbstractCreatureAI abstractAI;
-}
-
-public class AbstractCreatureAI
-{
-	public World world;
-}
-
-public class OverseerAbstractAI : AbstractCreatureAI
-{
-	public AbstractCreature targetCreature;
-}
+public class AbstractCreature { public CreatureTemplate creatureTemplate; public bool controlled; public AbstractRoom Room; public AbstractCreatureAI abstractAI; }
+public class AbstractCreatureAI { public World world; }
+public class OverseerAbstractAI : AbstractCreatureAI { public AbstractCreature targetCreature; }
 
 public class CreatureTemplate
 {
-	public class Type : ExtEnum<Type>
-	{
-		public Type(string value, bool register = false) : base(value, register) { }
-	}
+	public class Type : ExtEnum<Type> { public Type(string value, bool register = false) : base(value, register) { } }
 
 	public Type type;
 }
 
-public class Overseer
-{
-	public AbstractCreature abstractCreature;
-}
+public class Overseer { public AbstractCreature abstractCreature; }
 
 public class OverseerGraphics
 {
@@ -195,18 +129,6 @@ public class RainWorld
 	public void OnModsInit() => On.RainWorld.Run(this, delegate { });
 }
 
-public class Options
-{
-	public Vector2 ScreenSize, SafeScreenOffset;
-	public JollyPlayerOptions[] jollyPlayerOptionsArray;
-}
-
-public class JollyPlayerOptions
-{
-	public string customPlayerName;
-}
-
-public class ProcessManager
-{
-	public RainWorld rainWorld;
-}
+public class Options { public Vector2 ScreenSize, SafeScreenOffset; public JollyPlayerOptions[] jollyPlayerOptionsArray; }
+public class JollyPlayerOptions { public string customPlayerName; }
+public class ProcessManager { public RainWorld rainWorld; }
