@@ -203,7 +203,7 @@ sealed class Dreams : BaseUnityPlugin
 				activityManager.UpdateActivity(new Discord.Activity
 				{
 					State = optionsMenuInstance.customPresenceStoryBottomText.Value.Replace("{name}", name).Replace("{currentAction}", actKind).Replace("{regionName}", regionName).Replace("{karma}", karma).Replace("{cycleProgress}", cycleProgress).Replace("{food}", food).Replace("{cycleCount}", cycle).Replace("{playerCount}", playerCount),
-					Details = optionsMenuInstance.customPresenceStoryTopText.Value.Replace("{name}", name).Replace("{currentAction}", actKind).Replace("{regionName}", regionName).Replace("{karma}", karma).Replace("{cycleProgress}", cycleProgress).Replace("{food}", food).Replace("{cycleCount}", cycle),
+					Details = optionsMenuInstance.customPresenceStoryTopText.Value.Replace("{name}", name).Replace("{currentAction}", actKind).Replace("{regionName}", regionName).Replace("{karma}", karma).Replace("{cycleProgress}", cycleProgress).Replace("{food}", food).Replace("{cycleCount}", cycle).Replace("{playerCount}", playerCount),
 					Assets =
 					{						
 						LargeImage = !optionsMenuInstance.karmaRegionCheckbox.Value ? self.Karma.ToString() + "-" + Mathf.Max(Mathf.Ceil(self.room.world.rainCycle.AmountLeft * 16), 0f).ToString() : "safari_" + self.lastGoodTrackerSpawnRegion.ToLower(),
@@ -224,12 +224,12 @@ sealed class Dreams : BaseUnityPlugin
 				}
 				string name = SlugcatStats.getSlugcatName(self.SlugCatClass);
 				string playerCount = self.room.game.session.Players.Count.ToString();
-				string playerScore = (self.room.game.session as ArenaGameSession).arenaSitting.players[0].score.ToString();
-				string playerTotalScore = (self.room.game.session as ArenaGameSession).arenaSitting.players[0].totScore.ToString();
-				string playerKills = (self.room.game.session as ArenaGameSession).arenaSitting.players[0].roundKills.Count.ToString();
-				string playerTotalKills = (self.room.game.session as ArenaGameSession).arenaSitting.players[0].allKills.Count.ToString();
-				string playerDeaths = (self.room.game.session as ArenaGameSession).arenaSitting.players[0].deaths.ToString();
-				string playerWins = (self.room.game.session as ArenaGameSession).arenaSitting.players[0].wins.ToString();
+				string playerScore = (self.room.game.session as ArenaGameSession).arenaSitting.players[selectedPlayer].score.ToString();
+				string playerTotalScore = (self.room.game.session as ArenaGameSession).arenaSitting.players[selectedPlayer].totScore.ToString();
+				string playerKills = (self.room.game.session as ArenaGameSession).arenaSitting.players[selectedPlayer].roundKills.Count.ToString();
+				string playerTotalKills = (self.room.game.session as ArenaGameSession).arenaSitting.players[selectedPlayer].allKills.Count.ToString();
+				string playerDeaths = (self.room.game.session as ArenaGameSession).arenaSitting.players[selectedPlayer].deaths.ToString();
+				string playerWins = (self.room.game.session as ArenaGameSession).arenaSitting.players[selectedPlayer].wins.ToString();
 				activityManager.UpdateActivity(new Discord.Activity
 				{
 					State = optionsMenuInstance.customPresenceArenaBottomText.Value.Replace("{currentAction}", actKind).Replace("{name}", name).Replace("{playerCount}", playerCount).Replace("{playerScore}", playerScore).Replace("{playerTotalScore}", playerTotalScore).Replace("{playerKills}", playerKills).Replace("{playerTotalKills}", playerTotalKills).Replace("{playerDeaths}", playerDeaths).Replace("{playerWins}", playerWins),
