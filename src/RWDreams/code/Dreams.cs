@@ -297,6 +297,8 @@ sealed class Dreams : BaseUnityPlugin
 				new OpLabel(25f, 550f, "STORY MODE CONFIG", true),
 				new OpCheckBox(karmaRegionCheckbox, 50f, 500f),
 				new OpLabel(80f, 500f, "Show region icons instead of Karma? (Doesn't work with custom regions)"),
+				new OpCheckBox(trackSlugpupCheckbox, 50f, 470f),
+				new OpLabel(80f, 470f, "Track slugpups?"),
 				new OpLabel(50f, 450f, "Custom Presence Text (Top and Bottom Text)"),
 				new OpTextBox(customPresenceStoryBottomText, new Vector2(50f, 390f), 500f),
 				new OpTextBox(customPresenceStoryTopText, new Vector2(50f, 420f), 500f),
