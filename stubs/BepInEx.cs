@@ -8,7 +8,7 @@ namespace BepInEx
 	[AttributeUsage(AttributeTargets.Class)]
 	public class BepInPlugin : Attribute
 	{
-		public readonly string GUID, Name, Version;
-		public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = Version; }
+		public readonly string GUID;
+		public BepInPlugin(string GUID, string Name, string Version) => this.GUID = GUID;
 	}
 }

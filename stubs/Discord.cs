@@ -11,11 +11,7 @@ namespace Discord
 
 	public enum LogLevel { Error = 1, Warn, Info, Debug }
 
-	public class ResultException : Exception
-	{
-		public readonly Result Result;
-		public ResultException(Result result) : base(result.ToString()) => Result = result;
-	}
+	public class ResultException : Exception { public ResultException(Result result) : base(result.ToString()) { } }
 
 	public struct ActivityAssets { public string LargeImage; }
 

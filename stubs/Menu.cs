@@ -86,19 +86,13 @@ namespace Menu.Remix.MixedUI
 
 public class Configurable<T>
 {
-	public readonly string key;
 	public T Value;
-
-	public Configurable(string key, T defaultValue)
-	{
-		this.key = key;
-		Value = defaultValue;
-	}
+	public Configurable(T defaultValue) => Value = defaultValue;
 }
 
 public class OptionInterface
 {
-	public class ConfigHolder { public Configurable<T> Bind<T>(string key, T defaultValue) => new(key, defaultValue); }
+	public class ConfigHolder { public Configurable<T> Bind<T>(string key, T defaultValue) => new(defaultValue); }
 
 	public readonly ConfigHolder config = new();
 	public OpTab[] Tabs;

@@ -8,14 +8,13 @@ using UnityEngine;
 
 Host.Load();
 Host.Step("Mods init", Host.rainWorld.OnModsInit);
-OptionInterface options = MachineConnector.registeredOIs["MeldeNex.RWDreams"];
-options.Initialize();
-foreach (OpTab tab in options.Tabs)
+OpTab[] tabs = Host.Options();
+foreach (OpTab tab in tabs)
 {
 	Console.WriteLine("Options tab " + tab.name + ":");
 	foreach (UIelement item in tab.items) Console.WriteLine("  " + item switch { OpLabel label => "label " + label.text.Replace("\n", " / "), OpCheckBox box => "checkbox " + box.cfgEntry.Value, OpTextBox text => "text box \"" + text.cfgEntry.Value + "\"", _ => item.GetType().Name });
 }
-options.Tabs[0].items.OfType<OpTextBox>().Last().cfgEntry.Value = "{food} {playerCount} dreaming, karma {karma}, cycle {cycleCount} at {cycleProgress}";
+tabs[0].items.OfType<OpTextBox>().Last().cfgEntry.Value = "{food} {playerCount} dreaming, karma {karma}, cycle {cycleCount} at {cycleProgress}";
 MainMenu mainMenu = new(Host.manager);
 Host.Step("Main menu, Discord not running", () => { mainMenu.Update(); Console.WriteLine("Popup: " + mainMenu.popupAlert.text); });
 Host.Discord(true);
@@ -27,20 +26,24 @@ first.Karma = 4;
 first.bodyMode = Player.BodyModeIndex.Swimming;
 Host.Step("Story, two players", () => { first.Update(false); second.Update(false); });
 PauseMenu pauseMenu = new(Host.manager, room.game);
-Host.Step("Pause menu", () =>
+SimpleButton Pause()
 {
 	pauseMenu.SpawnExitContinueButtons();
 	SimpleButton button = (SimpleButton)pauseMenu.pages[0].subObjects.Last();
 	Console.WriteLine("Button: " + button.menuLabel.text);
+	return button;
+}
+void Click(SimpleButton button, string when)
+{
 	button.Clicked();
-	Console.WriteLine("Clicked, button: " + button.menuLabel.text);
-});
+	Console.WriteLine($"Clicked {when}, button: {button.menuLabel.text}");
+}
+Host.Step("Pause menu", () => Click(Pause(), "once"));
 Room arena = Host.Room(new CompetitiveGameSession { arenaSitting = new ArenaSitting() });
 Player arenaFirst = Host.Player(arena, 0), arenaSecond = Host.Player(arena, 1);
 ((ArenaGameSession)arena.game.session).arenaSitting.players.AddRange([new() { score = 3, deaths = 1 }, new() { score = 7, totScore = 12, deaths = 2, wins = 1, allKills = { new("Lizard"), new("Vulture") } }]);
 Host.Step("Arena, second player tracked", () => { arenaFirst.Update(false); arenaSecond.Update(false); });
-AbstractCreature target = new() { creatureTemplate = new CreatureTemplate { type = new("Vulture") }, Room = new AbstractRoom { subregionName = "The Precipice" } };
-OverseerGraphics.SafariCursor cursor = new() { overseerGraphics = new() { overseer = new() { abstractCreature = new() { abstractAI = new OverseerAbstractAI { world = room.world, targetCreature = target } } } } };
+OverseerGraphics.SafariCursor cursor = Host.Cursor(room.world, new() { creatureTemplate = new() { type = new("Vulture") }, Room = new() { subregionName = "The Precipice" } });
 Host.Step("Safari, watching a vulture", cursor.Update);
 Player.BodyModeIndex gliding = new("Gliding", true);
 Host.plugin.GetType().GetMethod("AddCustomAction").Invoke(Host.plugin, ["Gliding", " gliding"]);
@@ -50,20 +53,16 @@ Host.Discord(false);
 Host.Step("Discord stopped while playing", () => second.Update(false));
 Host.Step("Pause menu, Discord lost", () =>
 {
-	pauseMenu.SpawnExitContinueButtons();
-	SimpleButton button = (SimpleButton)pauseMenu.pages[0].subObjects.Last();
-	Console.WriteLine("Button: " + button.menuLabel.text);
-	button.Clicked();
-	Console.WriteLine("Clicked with Discord stopped, button: " + button.menuLabel.text);
+	SimpleButton button = Pause();
+	Click(button, "with Discord stopped");
 	Host.Discord(true);
-	button.Clicked();
-	Console.WriteLine("Clicked with Discord started, button: " + button.menuLabel.text);
+	Click(button, "with Discord started");
 });
 Host.Discord(false);
 
 public static class Host
 {
-	public static readonly RainWorld rainWorld = new() { options = new() { ScreenSize = new(1366f, 768f), jollyPlayerOptionsArray = [new() { customPlayerName = "Dreamer" }, new()] } };
+	public static readonly RainWorld rainWorld = new() { options = new() { jollyPlayerOptionsArray = [new() { customPlayerName = "Dreamer" }, new()] } };
 	public static readonly ProcessManager manager = new() { rainWorld = rainWorld };
 	public static readonly SlugcatStats.Name survivor = new("Survivor", true);
 	public static object plugin;
@@ -84,6 +83,16 @@ public static class Host
 		else File.Delete(global::Discord.Discord.Pipe);
 	}
 
+	// Opens the options that the mod registered, as Remix does.
+	public static OpTab[] Options()
+	{
+		OptionInterface options = MachineConnector.registeredOIs["MeldeNex.RWDreams"];
+		options.Initialize();
+		return options.Tabs;
+	}
+
+	public static OverseerGraphics.SafariCursor Cursor(World world, AbstractCreature target) => new() { overseerGraphics = new() { overseer = new() { abstractCreature = new() { abstractAI = new OverseerAbstractAI { world = world, targetCreature = target } } } } };
+
 	public static string Shown => File.Exists(global::Discord.Discord.Pipe) ? File.ReadAllText(global::Discord.Discord.Pipe) : "(Discord not running)";
 
 	// Runs one step past the mod's 5-second cooldown and prints what Discord shows.
@@ -98,7 +107,7 @@ public static class Host
 	public static Room Room(GameSession session)
 	{
 		RainWorldGame game = new() { rainWorld = rainWorld, session = session, StoryCharacter = survivor };
-		return new() { game = game, abstractRoom = new(), world = new() { game = game, region = new() { name = "SU" }, rainCycle = new() { AmountLeft = 0.75f } } };
+		return new() { game = game, abstractRoom = new(), world = new() { game = game, region = new() { name = "SU" }, rainCycle = new() { AmountLeft = 0.7f } } };
 	}
 
 	public static Player Player(Room room, int number)
