@@ -73,7 +73,6 @@ public static class Host
 		Type type = Assembly.Load("RWDreams").GetTypes().First(t => t.GetCustomAttribute<BepInPlugin>() != null);
 		plugin = Activator.CreateInstance(type);
 		type.GetMethod("OnEnable").Invoke(plugin, null);
-		Region.fullNames["SU"] = "Outskirts";
 	}
 
 	// Starts or stops the Discord stand-in.
@@ -106,6 +105,7 @@ public static class Host
 
 	public static Room Room(GameSession session)
 	{
+		Region.fullNames["SU"] = "Outskirts";
 		RainWorldGame game = new() { rainWorld = rainWorld, session = session, StoryCharacter = survivor };
 		return new() { game = game, abstractRoom = new(), world = new() { game = game, region = new() { name = "SU" }, rainCycle = new() { AmountLeft = 0.7f } } };
 	}
