@@ -184,7 +184,9 @@ public class DreamsTests
 	{
 		Texts(2, "{currentAction} {targetCreature} in {regionName}", "Safari");
 		AbstractCreature target = new() { creatureTemplate = new() { type = new("Vulture") }, Room = new() };
-		OverseerGraphics.SafariCursor cursor = Host.Cursor(Story().room.world, target);
+		World world = Story().room.world;
+		Host.Step("", Host.Cursor(world, null).Update);
+		OverseerGraphics.SafariCursor cursor = Host.Cursor(world, target);
 		Host.Step("", cursor.Update);
 		Assert.Equal(["Safari", "watching Vulture in Outskirts", "safari_su"], Shown);
 		target.controlled = true;

@@ -128,9 +128,8 @@ sealed class Dreams : BaseUnityPlugin
 		orig(self);
 		if (updateCooldown < Time.time && init)
 		{
-			if (self.overseerGraphics.overseer.abstractCreature != null)
+			if (self.overseerGraphics.overseer.abstractCreature?.abstractAI is OverseerAbstractAI overseerAI && overseerAI.targetCreature != null)
 			{
-				OverseerAbstractAI overseerAI = self.overseerGraphics.overseer.abstractCreature.abstractAI as OverseerAbstractAI;
                 string targetName = overseerAI.targetCreature.creatureTemplate.type.ToString();
                 string actKind = overseerAI.targetCreature.controlled ? "playing as" : "watching";
                 string regionName = overseerAI.targetCreature.Room.subregionName != null ? overseerAI.targetCreature.Room.subregionName : overseerAI.targetCreature.Room.altSubregionName != null ? overseerAI.targetCreature.Room.altSubregionName : Region.GetRegionFullName(overseerAI.world.region.name, overseerAI.world.game.StoryCharacter);
