@@ -209,6 +209,9 @@ public class DreamsTests
 		Assert.Equal("Hunter", Update(other)[1]);
 		button.Clicked();
 		Assert.Equal("Dreamer", button.menuLabel.text);
+		Track(2);
+		button.Clicked();
+		Assert.Equal("Dreamer", button.menuLabel.text);
 	}
 
 	[Fact]

@@ -95,7 +95,7 @@ sealed class Dreams : BaseUnityPlugin
 		if (message == "SwitchTarget" && switchTarget != null && init)
 		{
 			selectedPlayer++;
-			if (!(selectedPlayer < self.game.Players.Count)) selectedPlayer -= self.game.Players.Count;
+			if (!(selectedPlayer < self.game.Players.Count)) selectedPlayer = 0;
 			string label = self.game.rainWorld.options.jollyPlayerOptionsArray[selectedPlayer].customPlayerName;
 			switchTarget.menuLabel.text = label ?? "Player " + selectedPlayer;
 		}
