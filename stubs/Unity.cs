@@ -24,8 +24,6 @@ namespace UnityEngine
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
 	}
 
-	public struct Color { }
-
 	public static class Mathf
 	{
 		public static float Max(float a, float b) => Math.Max(a, b);

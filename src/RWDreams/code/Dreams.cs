@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using BodyModeIndexEnum = ExtEnum<Player.BodyModeIndex>;
-using Color = UnityEngine.Color;
 
 namespace RWDreams;
 
