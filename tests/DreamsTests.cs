@@ -1,4 +1,4 @@
-// The jobs of ../shared/jobs.md through Dreams as the host example loads it. They share the plugin, the clock and
+// Tests of Dreams as the host example loads it. They share the plugin, the clock and
 // the Discord stand-in's file, so they run one at a time in this one class, on a fresh XDG_RUNTIME_DIR.
 using System.Reflection;
 using BepInEx;
